@@ -40,7 +40,7 @@ namespace SBG_ShowSpeakerName
 
 				// Apply manual patches that might be harder to auto-detect
 				VoiceChatPatches.ApplyPatches(harmonyInstance);
-				patchesAttempted = true;
+				patchesAttempted = VoiceChatPatches.patched;
 				
 				// Patch all annotated methods in our plugin
 				harmonyInstance.PatchAll();
@@ -69,7 +69,7 @@ namespace SBG_ShowSpeakerName
 				{
 					Log.LogInfo("[ShowSpeakerName] Retrying VoiceChatPatches on scene load...");
 					VoiceChatPatches.ApplyPatches(harmonyInstance);
-					patchesAttempted = true;
+					patchesAttempted = VoiceChatPatches.patched;
 				}
 				
 				// Create handler but don't attach to specific type - use a stand-alone GameObject instead

@@ -16,7 +16,7 @@ namespace SBG_ShowSpeakerName.Patches
 	public static class VoiceChatPatches
 	{
 		// Track whether patches have been applied
-		private static bool patched = false;
+		internal static bool patched = false;
 		
 		// Apply the patches using a more targeted approach with manual refinements
 		public static void ApplyPatches(HarmonyLib.Harmony harmony)
