@@ -101,7 +101,7 @@ namespace SBG_ShowSpeakerName
 		// Track avatars we've already processed
 		private readonly List<GameObject> processedAvatars = new();
 		
-		// Updated at specific intervals instead of every frame
+		// Scanned at specific intervals instead of every frame
 		private float scanInterval = 0.5f;
 		private float timeSinceLastScan = 0f;
 		

@@ -18,7 +18,7 @@ namespace SBG_ShowSpeakerName.Patches
 		// Track whether patches have been applied
 		internal static bool patched = false;
 		
-		// Apply the patches using a more targeted approach with manual refinements
+		// Apply the patches
 		public static void ApplyPatches(HarmonyLib.Harmony harmony)
 		{
 			if (patched) return;
@@ -28,7 +28,6 @@ namespace SBG_ShowSpeakerName.Patches
 				ShowSpeakerNamePlugin.Log.LogInfo("[ShowSpeakerName] Applying VoiceChatIndicatorsHud patches...");
 				
 				// Find VoiceChatIndicatorsHud type using reflection lookup across all assemblies
-				// First try to find the type directly
 				var voiceChatIndicatorsHudType = FindTypeInLoadedAssemblies("VoiceChatIndicatorsHud");
 				
 				if (voiceChatIndicatorsHudType == null)
@@ -65,7 +64,7 @@ namespace SBG_ShowSpeakerName.Patches
 			}
 		}
 		
-		// Try to getplayer name by inspecting props/fields
+		// Try to get player name by inspecting props/fields
 		private static string GetPlayerDisplayName(object playerInfo)
 		{
 			if (playerInfo == null) return null;
@@ -207,7 +206,7 @@ namespace SBG_ShowSpeakerName.Patches
 			}
 		}
 
-		// Updated search method that tries all assemblies
+		// Search method that tries all assemblies
 		private static Type FindTypeInLoadedAssemblies(string typeName)
 		{
 			try
