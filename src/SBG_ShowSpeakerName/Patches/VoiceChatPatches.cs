@@ -134,8 +134,7 @@ namespace SBG_ShowSpeakerName.Patches
 				if (gameObjectProp == null)
 				{
 					// Try to get from Unity object
-					Type monoBehaviourType = typeof(MonoBehaviour);
-					gameObjectProp = monoBehaviourType.GetProperty("gameObject", BindingFlags.Public | BindingFlags.Instance);
+					gameObjectProp = typeof(MonoBehaviour).GetProperty("gameObject", BindingFlags.Public | BindingFlags.Instance);
 				}
 				
 				GameObject indicatorGO = gameObjectProp?.GetValue(indicatorObject) as GameObject;
@@ -145,7 +144,7 @@ namespace SBG_ShowSpeakerName.Patches
 				// look for existing label
 				Transform nameLabelTransform = indicatorGO.transform.Find("PlayerNameLabel");
 				
-				PlayerInfo _playerInfo = playerInfo as PlayerInfo;
+				PlayerInfo player = playerInfo as PlayerInfo;
 				TextMeshProUGUI tmpro;
 				// Create or update the text component
 				if (nameLabelTransform == null)
@@ -170,7 +169,7 @@ namespace SBG_ShowSpeakerName.Patches
 					// Add a component to track this steamID - critical for proper mapping
 					var binding = nameLabelGO.AddComponent<SpeakerNameBinding>();
 					binding.NameLabel = tmpro;
-					binding.SteamId64 = _playerInfo.PlayerId.Guid;
+					binding.SteamId64 = player.PlayerId.Guid;
 					
 					ShowSpeakerNamePlugin.Log.LogInfo($"[ShowSpeakerName] Created player name label for {indicatorGO.name}");
 				}
@@ -189,7 +188,7 @@ namespace SBG_ShowSpeakerName.Patches
 						// Add tracking component if missing
 						var binding = nameLabelTransform.gameObject.AddComponent<SpeakerNameBinding>();
 						binding.NameLabel = tmpro;
-						binding.SteamId64 = _playerInfo.PlayerId.Guid;
+						binding.SteamId64 = player.PlayerId.Guid;
 					}
 				}
 				
@@ -198,7 +197,7 @@ namespace SBG_ShowSpeakerName.Patches
 				tmpro.text = displayName;
 				nameLabelTransform.gameObject.SetActive(true);
 				
-				ShowSpeakerNamePlugin.Log.LogInfo($"[ShowSpeakerName] Updated player name label: '{_playerInfo.PlayerId.PlayerName}'");
+				ShowSpeakerNamePlugin.Log.LogInfo($"[ShowSpeakerName] Updated player name label: '{player.PlayerId.PlayerName}'");
 			}
 			catch (Exception ex)
 			{
